@@ -1,0 +1,23 @@
+using GALREVAN.EmailService.Business.Configs;
+using System.Net.Mail;
+using System.Threading.Tasks;
+
+namespace GALREVAN.EmailService.Business
+{
+    public interface IEmailService
+    {
+    }
+
+    public interface IEmailSettingResolver
+    {
+    }
+
+    public abstract class BaseEmailSenderService
+    {
+        protected BaseEmailSenderService(EmailSettings emailSetting, EmailServiceSettings emailServiceSettings, IEmailSettingResolver emailSettingResolver)
+        {
+        }
+
+        public abstract Task<bool> SendEmail(EmailSettings emailSetting, string? sender, string recipients, string? ccRecipients, string? bccRecipients, string subject, string? body, Attachment[]? attachments);
+    }
+}

@@ -1,0 +1,11 @@
+namespace GALREVAN.EmailService.Business.Configs
+{
+    public class EmailSettings
+    {
+        public string? Sender { get; set; }
+    }
+
+    public class EmailServiceSettings
+    {
+    }
+}
