@@ -24,8 +24,8 @@ namespace GALREVAN.EmailProvider.Pepipost
 
         public override async Task<bool> SendEmail(EmailSettings emailSetting, string? sender, string recipients, string? ccRecipients, string? bccRecipients, string subject, string? body, Attachment[]? attachments)
         {
-            var pepipotApiKey = _configuration["EmailSettings:PepipostEmailServiceAPIKey"];
-            if (string.IsNullOrEmpty(pepipotApiKey))
+            var pepipostApiKey = _configuration["EmailSettings:PepipostEmailServiceAPIKey"];
+            if (string.IsNullOrEmpty(pepipostApiKey))
             {
                 return false;
             }
@@ -37,7 +37,7 @@ namespace GALREVAN.EmailProvider.Pepipost
 
             var sentResult = false;
             var request = new HttpRequestMessage(HttpMethod.Post, _configuration["EmailSettings:PepipostEmailServiceAPIUrl"] ?? "https://api.pepipost.com/v5/mail/send");
-            request.Headers.Add("api_key", pepipotApiKey);
+            request.Headers.Add("api_key", pepipostApiKey);
             request.Content = JsonContent.Create(new
             {
                 from = new { email = sender },
