@@ -35,7 +35,6 @@ namespace GALREVAN.EmailProvider.Pepipost
                 sender = emailSetting.Sender;
             }
 
-            var sentResult = false;
             var request = new HttpRequestMessage(HttpMethod.Post, _configuration["EmailSettings:PepipostEmailServiceAPIUrl"] ?? "https://api.pepipost.com/v5/mail/send");
             request.Headers.Add("api_key", pepipostApiKey);
             request.Content = JsonContent.Create(new
@@ -46,9 +45,7 @@ namespace GALREVAN.EmailProvider.Pepipost
                 personalizations = new[] { new { to = ToAddresses(recipients), cc = ToAddresses(ccRecipients), bcc = ToAddresses(bccRecipients) } },
                 attachments = attachments?.Select(attachment => new { name = attachment.Name, content = Convert.ToBase64String(new BinaryReader(attachment.ContentStream).ReadBytes((int)attachment.ContentStream.Length)) })
             }, options: new() { DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull });
-            sentResult = (await _httpClient.SendAsync(request)).IsSuccessStatusCode;
-
-            return sentResult;
+            return (await _httpClient.SendAsync(request)).IsSuccessStatusCode;
         }
 
         private static object[]? ToAddresses(string? addresses)
